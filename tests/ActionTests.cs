@@ -1,6 +1,7 @@
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -48,5 +49,30 @@ public class ActionTests
         Assert.False(Directory.Exists(agentDir));
         Assert.Equal(folderExists, Registry.LocalMachine.OpenSubKey(AgentKey) == null);
         Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+    }
+
+    [Fact]
+    public void ValidatePortalCredentialWritesConfig()
+    {
+        var start = new ProcessStartInfo("python3", "../../../../stubs/portal.py 0 alice s3cret") { RedirectStandardOutput = true, UseShellExecute = false };
+        Process portal = Process.Start(start);
+        try
+        {
+            string port = portal.StandardOutput.ReadLine();
+            Assert.Equal(0, Run("ValidatePortalCredential", "PORTAL_ADDRESS=localhost", "PORTAL_PORT=" + port, "PORTAL_USER=alice", "PORTAL_PASSWORD=s3cret"));
+            Assert.Equal("true", session["PORTAL_VERIFIED"]);
+            Assert.Contains("user=alice", File.ReadAllText(session["BUAGENTCFG"]));
+        }
+        finally
+        {
+            portal.Kill();
+        }
+    }
+
+    [Fact]
+    public void ValidatePortalCredentialRejectsBadPort()
+    {
+        Assert.Equal(1, Run("ValidatePortalCredential", "PORTAL_PORT=abc"));
+        Assert.Equal("false", session["PORTAL_VERIFIED"]);
     }
 }
