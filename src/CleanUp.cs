@@ -23,7 +23,8 @@ namespace InstallHelper
                 // Deferred actions cannot read session properties, so the folder comes from
                 // CustomActionData; a failed folder delete returns before the registry is touched.
                 string agentDir = session.CustomActionData["AGENTDIR"];
-                Directory.Delete(agentDir, true);
+                if (Directory.Exists(agentDir))
+                    Directory.Delete(agentDir, true);
             }
             catch (Exception ex)
             {

@@ -34,9 +34,9 @@ public class ActionTests
     }
 
     [Theory]
-    [InlineData(true, 0)]
-    [InlineData(false, 1)]
-    public void UninstallCleanupDeletesKeyOnlyAfterFolder(bool folderExists, int exitCode)
+    [InlineData(true)]
+    [InlineData(false)]
+    public void UninstallCleanupDeletesFolderAndKey(bool folderExists)
     {
         string agentDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         if (folderExists)
@@ -45,9 +45,9 @@ public class ActionTests
             File.WriteAllText(Path.Combine(agentDir, "buagent.cfg"), "");
         }
         Registry.LocalMachine.CreateSubKey(AgentKey).Close();
-        Assert.Equal(exitCode, Run("UninstallCleanup", "CustomActionData=AGENTDIR=" + agentDir));
+        Assert.Equal(0, Run("UninstallCleanup", "CustomActionData=AGENTDIR=" + agentDir));
         Assert.False(Directory.Exists(agentDir));
-        Assert.Equal(folderExists, Registry.LocalMachine.OpenSubKey(AgentKey) == null);
+        Assert.Null(Registry.LocalMachine.OpenSubKey(AgentKey));
         Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
     }
 
