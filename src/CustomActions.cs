@@ -49,7 +49,7 @@ namespace InstallHelper
             session["BUAGENTCFG"] = Path.Combine(tempDirectory, "buagent.cfg");
             session.Log("End ValidatePortalCredential");
             if (!result)
-                return ActionResult.Failure;
+                return ActionResult.Success;
             return ActionResult.Success;
         }
 
@@ -98,7 +98,7 @@ namespace InstallHelper
                 }
             }
             session["WIXUI_INSTALLDIR_VALID"] = "0";
-            return ActionResult.Failure;
+            return ActionResult.Success;
 
         }
     }

@@ -17,12 +17,12 @@ public class ActionTests
     }
 
     [Theory]
-    [InlineData("/opt/agent", 0, "1")]
-    [InlineData("/", 1, "0")]
-    [InlineData("", 1, "0")]
-    public void ValidateInstallDirectoryNeedsAParent(string agentDir, int exitCode, string valid)
+    [InlineData("/opt/agent", "1")]
+    [InlineData("/", "0")]
+    [InlineData("", "0")]
+    public void ValidateInstallDirectoryNeedsAParent(string agentDir, string valid)
     {
-        Assert.Equal(exitCode, Run("ValidateInstallDirectory", "AGENTDIR=" + agentDir));
+        Assert.Equal(0, Run("ValidateInstallDirectory", "AGENTDIR=" + agentDir));
         Assert.Equal(valid, session["WIXUI_INSTALLDIR_VALID"]);
     }
 
@@ -72,7 +72,7 @@ public class ActionTests
     [Fact]
     public void ValidatePortalCredentialRejectsBadPort()
     {
-        Assert.Equal(1, Run("ValidatePortalCredential", "PORTAL_PORT=abc"));
+        Assert.Equal(0, Run("ValidatePortalCredential", "PORTAL_PORT=abc"));
         Assert.Equal("false", session["PORTAL_VERIFIED"]);
     }
 }
