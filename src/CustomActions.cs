@@ -73,6 +73,7 @@ namespace InstallHelper
                 Form form = new Form();
                 form.TopMost = true;
                 MessageBox.Show(form, "Aborting the uninstall because a backup or restore is in progress." + Environment.NewLine + "Please stop the backup or restore, and retry.", "Validate uninstall failed", MessageBoxButtons.OK);
+                form.Dispose();
             }
 
             // Success only when nothing is running; otherwise uninstall stops.
