@@ -48,8 +48,6 @@ namespace InstallHelper
             session["PORTAL_VERIFIED"] = result.ToString().ToLower();
             session["BUAGENTCFG"] = Path.Combine(tempDirectory, "buagent.cfg");
             session.Log("End ValidatePortalCredential");
-            if (!result)
-                return ActionResult.Success;
             return ActionResult.Success;
         }
 
