@@ -20,7 +20,7 @@ namespace InstallHelper
         {
             bool result = false;
             // A fresh random folder per run, so each verification gets its own config location.
-            string tempDirectory = Path.Combine(System.IO.Path.GetTempPath(), Path.GetRandomFileName());
+            string tempDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             tempDirectory = tempDirectory + "\\";
             session.Log("Begin ValidatePortalCredential");
             try
@@ -83,8 +83,8 @@ namespace InstallHelper
         [CustomAction]
         public static ActionResult ValidateInstallDirectory(Session session)
         {
-            string installDir = (string)session["AGENTDIR"];
-            if (!System.String.IsNullOrEmpty(installDir))
+            string installDir = session["AGENTDIR"];
+            if (!String.IsNullOrEmpty(installDir))
             {
                 DirectoryInfo parent = new DirectoryInfo(installDir);
 
