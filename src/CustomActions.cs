@@ -86,11 +86,11 @@ namespace InstallHelper
             string installDir = session["AGENTDIR"];
             if (!String.IsNullOrEmpty(installDir))
             {
-                DirectoryInfo parent = new DirectoryInfo(installDir);
+                DirectoryInfo directory = new DirectoryInfo(installDir);
 
                 // A path with no parent, such as a drive root, is rejected along with an empty
                 // path.
-                if (parent.Parent != null)
+                if (directory.Parent != null)
                 {
                     session["WIXUI_INSTALLDIR_VALID"] = "1";
                     return ActionResult.Success;
