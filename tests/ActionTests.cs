@@ -48,7 +48,6 @@ public class ActionTests
         Assert.Equal(0, Run("UninstallCleanup", "CustomActionData=AGENTDIR=" + agentDir));
         Assert.False(Directory.Exists(agentDir));
         Assert.Null(Registry.LocalMachine.OpenSubKey(AgentKey));
-        Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
     }
 
     [Fact]
